@@ -1,0 +1,7 @@
+namespace BraleDor.UnifiedMessageBus.DemoModels
+{
+	public class DemoModel
+	{
+		public string Data { get; set; }
+	}
+}
