@@ -35,7 +35,7 @@ namespace BraleDor.UnifiedMessageBus.WebCommon
         public virtual async Task<List<JsonMessageWrapper>> GetMessages(long ticks)
         {
             return this.ToList().Where(kvp => long.Parse(kvp.Key.ToString()) > ticks)
-                .Select(kvp => new JsonMessageWrapper(kvp.Value))
+                .Select(kvp => kvp.Value as JsonMessageWrapper ?? new JsonMessageWrapper(kvp.Value))
                 .ToList();
         }
     }

@@ -10,6 +10,12 @@ namespace BraleDor.UnifiedMessageBus.Models
         LocalMachine = 4,
         Global = 8,
 
-        All = 255
+        All = 255,
+
+        None = Unknown,
+        InterProcess = Application,
+        Local = LocalMachine,
+        Shared = Global,
+        External = Global
     }
 }

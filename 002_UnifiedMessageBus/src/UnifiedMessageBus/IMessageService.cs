@@ -1,0 +1,6 @@
+namespace BraleDor.UnifiedMessageBus
+{
+    public interface IMessageService
+    {
+    }
+}
