@@ -21,12 +21,8 @@ namespace Microsoft.ServiceBus
 
         private NamespaceManager(string connectionString)
         {
-            _topics = Namespaces.GetOrAdd(Endpoint(connectionString), _ => new ConcurrentDictionary<string, ConcurrentDictionary<string, Subscription>>());
-        }
-
-        internal static string Endpoint(string connectionString)
-        {
-            return connectionString.Split(';')[0];
+            // A namespace is named by its endpoint, the connection string's first part.
+            _topics = Namespaces.GetOrAdd(connectionString.Split(';')[0], _ => new ConcurrentDictionary<string, ConcurrentDictionary<string, Subscription>>());
         }
 
         internal static ConcurrentDictionary<string, Subscription> Topic(string connectionString, string path)
@@ -124,9 +120,9 @@ namespace Microsoft.ServiceBus.Messaging
             foreach (var subscription in NamespaceManager.Topic(_connectionString, Path).Values)
             {
                 var callback = subscription.Callback;
-                var copy = new BrokeredMessage(message);
                 if (callback != null)
                 {
+                    var copy = new BrokeredMessage(message);
                     Task.Run(() =>
                     {
                         try { callback(copy); }
