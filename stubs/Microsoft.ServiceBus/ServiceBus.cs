@@ -165,22 +165,19 @@ namespace Microsoft.ServiceBus.Messaging
 
     public class BrokeredMessage
     {
-        private readonly Type _bodyType;
         private readonly byte[] _body;
 
         public BrokeredMessage(object body)
         {
-            _bodyType = body.GetType();
             using (var stream = new MemoryStream())
             {
-                new DataContractSerializer(_bodyType).WriteObject(stream, body);
+                new DataContractSerializer(body.GetType()).WriteObject(stream, body);
                 _body = stream.ToArray();
             }
         }
 
         internal BrokeredMessage(BrokeredMessage original)
         {
-            _bodyType = original._bodyType;
             _body = original._body;
             Properties = new Dictionary<string, object>(original.Properties);
         }
