@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
 using BraleDor.UnifiedMessageBus.DemoModels;
@@ -33,6 +34,25 @@ namespace BraleDor.UnifiedMessageBus.Tests
             }
         }
 
+        private class FailingOnceHandler : DelegatingHandler
+        {
+            private int _calls;
+
+            public FailingOnceHandler(HttpMessageHandler server)
+                : base(server)
+            {
+            }
+
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                if (Interlocked.Increment(ref _calls) == 1)
+                {
+                    throw new HttpRequestException("Connection refused");
+                }
+                return base.SendAsync(request, cancellationToken);
+            }
+        }
+
         private static Bus WebBus(HttpMessageHandler server)
         {
             var bus = new Bus();
@@ -41,9 +61,9 @@ namespace BraleDor.UnifiedMessageBus.Tests
         }
 
         [Fact]
-        public void AMessageReachesAnotherBusThroughTheServer()
+        public void AMessageReachesAnotherBusThroughTheServerAfterAFailedPoll()
         {
-            var receivingBus = WebBus(Server);
+            var receivingBus = WebBus(new FailingOnceHandler(Server));
             var received = receivingBus.Listen<DemoMessage>(Scope.Global).FirstAsync().Timeout(BusTests.Wait).ToTask();
             var wrapper = new MessageWrapper(BusTests.Message("global"));
 

@@ -21,7 +21,19 @@ namespace BraleDor.UnifiedMessageBus
         {
             Scope = scope;
             PollingInterval = pollingInterval;
-            Observable.Interval(PollingInterval).ObserveOn(NewThreadScheduler.Default).Subscribe(_ => Poll().ForEach(p => _pollingSubject.OnNext(p)));
+            Observable.Interval(PollingInterval).ObserveOn(NewThreadScheduler.Default).Subscribe(_ =>
+            {
+                List<MessageWrapper> messages;
+                try
+                {
+                    messages = Poll();
+                }
+                catch (Exception)
+                {
+                    return; // a failed poll is tried again at the next interval
+                }
+                messages.ForEach(p => _pollingSubject.OnNext(p));
+            });
         }
 
         public TimeSpan PollingInterval { get; set; }
