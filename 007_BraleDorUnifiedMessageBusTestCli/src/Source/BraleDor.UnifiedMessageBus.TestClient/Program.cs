@@ -16,8 +16,8 @@ namespace BraleDor.UnifiedMessageBus.TestClient
             }
             else
             {
-                var claudesHardDrive = new ConsoleWebProvider();
-                bus.Providers.Add(claudesHardDrive);
+                var web = new ConsoleWebProvider();
+                bus.Providers.Add(web);
             }
 
             var local = new ConsoleZeroMQProvider();
