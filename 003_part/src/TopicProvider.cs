@@ -1,6 +1,5 @@
 using Microsoft.ServiceBus;
 using Microsoft.ServiceBus.Messaging;
-using BraleDor.UnifiedMessageBus;
 using BraleDor.UnifiedMessageBus.Models;
 using System;
 using System.Reactive.Concurrency;

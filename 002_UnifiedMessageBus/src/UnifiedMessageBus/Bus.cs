@@ -44,7 +44,7 @@ namespace BraleDor.UnifiedMessageBus
             (_importedMessageServices ?? Enumerable.Empty<Lazy<IMessageService>>()).Select(s => s.Value).ToList();
         }
 
-        private System.Runtime.Caching.MemoryCache _cache = new MemoryCache("Messages");
+        private MemoryCache _cache = new MemoryCache("Messages");
         public Guid Id { get; set; }
 
         private object _syncRoot = new object();

@@ -1,3 +1,4 @@
+using BraleDor.UnifiedMessageBus.Models;
 using System;
 using System.Reactive.Subjects;
 
@@ -5,7 +6,7 @@ namespace BraleDor.UnifiedMessageBus
 {
     public abstract class MessageService<T> : IMessageService, IDisposable
     {
-        public BraleDor.UnifiedMessageBus.Models.Scope Scope { get; set; }
+        public Scope Scope { get; set; }
 
         Bus _bus = null;
         ISubject<T> _relay = null;
@@ -20,7 +21,7 @@ namespace BraleDor.UnifiedMessageBus
 
         protected virtual void Initialize()
         {
-            Scope = BraleDor.UnifiedMessageBus.Models.Scope.All;
+            Scope = Scope.All;
         }
 
         protected virtual void InitializeListener()

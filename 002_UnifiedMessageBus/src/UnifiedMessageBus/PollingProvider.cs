@@ -10,7 +10,7 @@ namespace BraleDor.UnifiedMessageBus
     public abstract class PollingProvider : IUnifiedMessageBusProvider
     {
         public Scope Scope { get; protected set; }
-        public System.Guid Id { get; set; }
+        public Guid Id { get; set; }
 
         protected abstract List<MessageWrapper> Poll();
         public abstract void Send(MessageWrapper message);

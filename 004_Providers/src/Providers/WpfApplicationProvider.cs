@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 namespace BraleDor.UnifiedMessageBus.DemoWpf.Providers
 {
     [Export(typeof(IUnifiedMessageBusProvider))]
-    public class WpfApplicationProvider : BraleDor.UnifiedMessageBus.ReactiveProvider.Provider
+    public class WpfApplicationProvider : Provider
     {
         public WpfApplicationProvider() : base() { }
     }

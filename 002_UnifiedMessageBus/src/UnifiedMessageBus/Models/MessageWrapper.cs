@@ -1,4 +1,3 @@
-using BraleDor.UnifiedMessageBus.Models;
 using System;
 
 namespace BraleDor.UnifiedMessageBus.Models
@@ -30,7 +29,7 @@ namespace BraleDor.UnifiedMessageBus.Models
         {
             try
             {
-                return (T)(GetBodyObject());
+                return (T)GetBodyObject();
             }
             catch (Exception ex)
             {
